@@ -57,6 +57,8 @@ public static class Program
         return Report();
     }
 
+    static Vector3 Colour(Color c) => new Vector3(c.r, c.g, c.b);
+
     static List<string> Report()
     {
         var lines = new List<string>(Engine.log);
@@ -68,7 +70,7 @@ public static class Program
             Player._currentJumpPlace, Player._isFlying, Player._isDead, game._earnedCoins, game._isLevelCompleted, game._isRecording,
             game._gifButton.activeSelf ? "shown" : "hidden", Camera.main.fieldOfView, Player.transform.position,
             Player._hips.transform.localEulerAngles.z,
-            arrow.gameObject.activeSelf ? $"{arrow.localEulerAngles.x:0} {arrow.GetChild(0).GetComponent<SpriteRenderer>().color}" : "hidden"));
+            arrow.gameObject.activeSelf ? $"{arrow.localEulerAngles.x:0} {Colour(arrow.GetChild(0).GetComponent<SpriteRenderer>().color)}" : "hidden"));
         return lines;
     }
 }
