@@ -1,0 +1,159 @@
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// Each test builds a fresh level and plays it with the start's commands.
+public class JobTests
+{
+    public const string ToPlatform1 = "down 540 900|wait 0.7|up|wait 3", ToPlatform2 = ToPlatform1 + "|down 540 900|wait 0.8|up|wait 3",
+        ToPlatform4 = ToPlatform2 + "|down 540 900|wait 1|up|wait 4", ToLevelEnd = ToPlatform4 + "|down 540 900|wait 0.7|up|wait 4";
+    protected readonly PlayerControllerScript _player;
+    protected GameManager Game => GameManager.instance;
+    protected Transform Place(int index) => GameObject.Find("Level/JumpPlaces").transform.Find(index.ToString());
+    protected Rigidbody Hips => _player._hips;
+
+    public JobTests() { Program.Start(); _player = Program.Player; }
+
+    protected static string Run(string commands) => string.Join("\n", commands.Split('|').SelectMany(Program.Execute));
+
+    [Fact]
+    public void AimSwingsTheArrowAndItsColourWhileHeld()
+    {
+        Run("down 540 900");
+        var arrow = _player._throwingPointsTransform;
+        Assert.True(arrow.gameObject.activeSelf && _player.GetComponent<Animator>().GetBool("ready"));
+        Assert.Equal(90, arrow.localEulerAngles.x, 0.5f);
+        Run("wait 1");
+        Assert.Equal(30, arrow.localEulerAngles.x, 1f);
+        Assert.True(arrow.GetChild(0).GetComponent<SpriteRenderer>().color.r > 0.95f);
+        Run("wait 1");
+        Assert.Equal(90, arrow.localEulerAngles.x, 1f);
+        Assert.True(arrow.GetChild(0).GetComponent<SpriteRenderer>().color.g > 0.95f);
+    }
+
+    [Fact]
+    public void JumpLaunchesTheHipsAlongTheArrowAtTheMaximumForce()
+    {
+        Run("down 540 900|wait 0.7");
+        var arrow = _player._throwingPointsTransform;
+        var direction = (arrow.GetChild(0).position - arrow.position).normalized;
+        Assert.Contains("sound: jump", Run("up"));
+        Assert.True(_player._isFlying);
+        Assert.Equal(direction.x * 10, Hips.velocity.x, 0.01f);
+        Assert.Equal(direction.y * 10, Hips.velocity.y, 0.2f);
+    }
+
+    [Fact]
+    public void HoldingInFlightSpinsTheHipsAndEachPassScoresATrick()
+    {
+        var log = Run("down 540 900|wait 0.7|up|wait 0.1|down 900 900|wait 0.5|up|wait 3");
+        Assert.Contains("Front flip +10", log);
+        Assert.Equal(10, Game._earnedCoins);
+        Assert.Equal(1, _player._currentJumpPlace);
+        Program.Start();
+        Assert.Contains("Back flip +10", Run("down 540 900|wait 0.7|up|wait 0.1|down 100 900|wait 0.5|up|wait 3"));
+    }
+
+    [Fact]
+    public void LandingOnTheNextPlatformArmsTheOneAfterAndMovesTheCamera()
+    {
+        Run(ToPlatform1);
+        Assert.False(_player._isFlying);
+        Assert.Equal(1, _player._currentJumpPlace);
+        Assert.Equal(9, Place(1).Find("Landing").gameObject.layer);
+        Assert.Equal(11, Place(2).Find("Landing").gameObject.layer);
+        Assert.Equal("Finish", Place(2).Find("Landing").gameObject.tag);
+        Assert.Equal(59, Camera.main.fieldOfView);
+        Assert.Equal(Place(1).Find("CameraPos").position.x, Camera.main.transform.position.x, 0.01f);
+    }
+
+    [Fact]
+    public void BouncePlatformRelaunchesAtItsSpeed()
+    {
+        Run(ToPlatform2 + "|down 540 900|wait 1|up");
+        while (_player._currentJumpPlace < 3) Engine.Step();
+        Assert.True(_player._isFlying);
+        Assert.Equal(9, Hips.velocity.y, 0.2f);
+        Run("wait 4");
+        Assert.Equal(4, _player._currentJumpPlace);
+    }
+
+    [Fact]
+    public void LandingOnTheLastPlatformRunsOffAndCompletesTheLevel()
+    {
+        var log = Run(ToLevelEnd);
+        Assert.True(Game._isLevelCompleted);
+        Assert.Contains("animator: run", log);
+        Assert.True(_player.GetComponent<Animator>().applyRootMotion);
+    }
+
+    [Fact]
+    public void FallRespawnsAtTheCheckpointAndResetsPlatformsAndCoins()
+    {
+        Run(ToPlatform1 + "|down 540 900|wait 0.1|up|wait 0.05|down 900 900|wait 0.8|up");
+        Assert.True(Game._earnedCoins > 0);
+        Assert.Contains("event: DeathCollider", Run("wait 4"));
+        Assert.Equal(0, _player._currentJumpPlace);
+        Assert.Equal(0, Game._earnedCoins);
+        Assert.Equal(Place(0).Find("SpawnPoint").position.x, _player.transform.position.x, 0.01f);
+        Assert.Equal(11, Place(1).Find("Landing").gameObject.layer);
+        Assert.Equal("DeathCollider", Place(2).Find("Landing").gameObject.tag);
+        Assert.True(Game._gifButton.activeSelf);
+    }
+
+    [Fact]
+    public void StandingOnACheckpointNeverSinksBelowItsSpawnPoint()
+    {
+        _player.GetComponent<Rigidbody>().isKinematic = true;
+        _player.transform.position += new Vector3(0, -0.4f, 0);
+        Run("wait 0.1");
+        Assert.Equal(Place(0).Find("SpawnPoint").position.y, _player.transform.position.y, 0.01f);
+    }
+
+    [Fact]
+    public void TheFsmGraphCallsThePlayersMethods()
+    {
+        var log = Run("down 540 900|tilt 45");
+        Assert.Contains("event: ALWAYS DEATH", log);
+        Assert.Contains("sound: fall", log);
+        Assert.False(_player._throwingPointsTransform.gameObject.activeSelf);
+        Assert.Null(_player.transform.parent.parent);
+        Assert.Contains("animator: reset", Run("up|tilt 0|wait 1.5"));
+        var fsm = Hips.GetComponent<PlayMakerFSM>();
+        fsm.SendEvent("Finish");
+        fsm.SendEvent("LevelEnd");
+        Assert.Matches("sound: hit [1-4]\n.*\n.*sound: landing", string.Join("\n", Engine.log));
+    }
+
+    [Fact]
+    public void EachJumpRecordsAndTheLandingShowsTheGifButtonUntilTheNextJump()
+    {
+        Run("down 540 900|wait 0.7|up");
+        Assert.True(Game._isRecording);
+        Assert.False(Game._gifButton.activeSelf);
+        Run("wait 3");
+        Assert.False(Game._isRecording);
+        Assert.True(Game._gifButton.activeSelf);
+        Run("down 540 900|up");
+        Assert.False(Game._gifButton.activeSelf);
+    }
+
+    [Fact]
+    public void NpcPullsARandomStateTriggerEveryTwoToNineSeconds()
+    {
+        Engine.log.Clear();
+        float last = Time.deltaTime;
+        for (int triggers = 0; triggers < 4; Engine.Step())
+        {
+            var line = Engine.log.FirstOrDefault(l => l.StartsWith("NPC"));
+            Engine.log.Clear();
+            if (line == null) continue;
+            Assert.Matches("^NPC animator: state_[0-2]$", line);
+            Assert.InRange(Time.time - last, 1.9f, 9.1f);
+            last = Time.time;
+            triggers++;
+        }
+    }
+}
