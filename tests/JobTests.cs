@@ -156,4 +156,76 @@ public class JobTests
             triggers++;
         }
     }
+
+    // The rules and error paths that the jobs rest on.
+    GameObject Landing(int index) => Place(index).Find("Landing").gameObject;
+
+    [Fact]
+    public void AReleaseWithNoPressSeenOnTheGroundIsIgnored()
+    {
+        Run("down 540 900|wait 0.7|up|wait 1.2|down 540 900|wait 2");
+        Assert.Equal(1, _player._currentJumpPlace);
+        Assert.DoesNotContain("sound: jump", Run("up|wait 0.5"));
+        Assert.False(_player._isFlying);
+    }
+
+    [Fact]
+    public void LandingsOutOfSequenceOrNotUprightDoNotCount()
+    {
+        _player._currentJumpPlace = 1;
+        Run(ToPlatform1);
+        Assert.True(_player._isFlying);
+        Assert.Equal(1, _player._currentJumpPlace);
+        Program.Start();
+        Run("down 540 900|wait 0.7|up");
+        Program.Player._hips.transform.localEulerAngles = new Vector3(0, 0, 180);
+        Run("wait 3");
+        Assert.True(Program.Player._isFlying);
+        Assert.Equal(0, Program.Player._currentJumpPlace);
+    }
+
+    [Fact]
+    public void DeathTwoPlatformsPastTheCheckpointRearmsTheNextAndDisarmsTheOnesAfter()
+    {
+        Run(ToPlatform4 + "|down 540 900|wait 0.3|up|wait 4");
+        Assert.Equal(2, _player._currentJumpPlace);
+        Assert.Equal(11, Landing(3).layer);
+        Assert.Equal((9, "DeathCollider"), (Landing(4).layer, Landing(4).tag));
+        Assert.Equal((9, "LevelEnd"), (Landing(5).layer, Landing(5).tag));
+    }
+
+    [Fact]
+    public void PlatformsNameTheJumpSpeedAndBothBounceSpeeds()
+    {
+        new GameObject("4").transform.SetParent(Place(3).Find("JumpForce"));
+        Run(ToPlatform2 + "|down 540 900|wait 1|up");
+        Assert.Equal(8, Hips.velocity.magnitude, 0.2f);
+        while (_player._currentJumpPlace < 3) Engine.Step();
+        Assert.Equal(4, Hips.velocity.x, 0.01f);
+    }
+
+    [Fact]
+    public void ALevelEndWithAStopChildDoesNotRun()
+    {
+        new GameObject("Stop").transform.SetParent(Place(5).Find("LevelEnd"));
+        Assert.DoesNotContain("animator: run", Run(ToLevelEnd));
+        Assert.True(Game._isLevelCompleted);
+    }
+
+    [Fact]
+    public void AHitSoundWaitsForTheSourceToFallSilent()
+    {
+        Run("down 540 900|up");
+        Hips.GetComponent<PlayMakerFSM>().SendEvent("Finish");
+        Assert.DoesNotContain(Engine.log, line => line.Contains("sound: hit"));
+    }
+
+    [Fact]
+    public void OnlyATiltPastFortyDegreesKills()
+    {
+        Run("tilt 30|tilt -30");
+        Assert.False(_player._isDead);
+        Run("tilt -45");
+        Assert.True(_player._isDead);
+    }
 }
