@@ -30,11 +30,9 @@ namespace DG.Tweening
         }
     }
 
-    public class Tweener : Tween { }
-
     public class DOTweenComponent : MonoBehaviour
     {
-        internal readonly List<Tween> tweens = new List<Tween>();
+        internal readonly List<Tween> tweens = new();
 
         void Update()
         {
@@ -47,43 +45,39 @@ namespace DG.Tweening
     {
         static DOTweenComponent _runner;
 
-        internal static Tweener To(System.Action<float> apply, float duration)
+        // Runs from the value that the target has now to where apply takes it at 1.
+        internal static Tween To(System.Action<float> apply, float duration)
         {
             if (_runner == null || _runner.gone) _runner = new GameObject("[DOTween]").AddComponent<DOTweenComponent>();
-            var tween = new Tweener { apply = apply, duration = duration };
+            var tween = new Tween { apply = apply, duration = duration };
             _runner.tweens.Add(tween);
             return tween;
         }
 
-        public static int Kill(object id)
-        {
-            int killed = 0;
-            if (_runner != null) foreach (var tween in _runner.tweens) if (!tween.killed && Equals(tween.id, id)) { tween.killed = true; killed++; }
-            return killed;
-        }
+        public static void Kill(object id) => _runner?.tweens.ForEach(tween => tween.killed |= Equals(tween.id, id));
     }
 
     public static class ShortcutExtensions
     {
-        public static Tweener DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode = RotateMode.Fast)
+        public static Tween DOLocalRotate(this Transform target, Vector3 endValue, float duration, RotateMode mode)
         {
             Vector3 from = target.localEulerAngles;
-            return DOTween.To(t => target.localEulerAngles = Vector3.Lerp(from, endValue, t), duration);
+            return DOTween.To(t => target.localEulerAngles = from + (endValue - from) * t, duration);
         }
 
-        public static Tweener DOMove(this Transform target, Vector3 endValue, float duration)
+        public static Tween DOMove(this Transform target, Vector3 endValue, float duration)
         {
             Vector3 from = target.position;
-            return DOTween.To(t => target.position = Vector3.Lerp(from, endValue, t), duration);
+            return DOTween.To(t => target.position = from + (endValue - from) * t, duration);
         }
 
-        public static Tweener DOMoveX(this Transform target, float endValue, float duration)
+        public static Tween DOMoveX(this Transform target, float endValue, float duration)
         {
             float from = target.position.x;
             return DOTween.To(t => target.position = new Vector3(from + (endValue - from) * t, target.position.y, target.position.z), duration);
         }
 
-        public static Tweener DOColor(this SpriteRenderer target, Color endValue, float duration)
+        public static Tween DOColor(this SpriteRenderer target, Color endValue, float duration)
         {
             Color from = target.color;
             return DOTween.To(t => target.color = Color.Lerp(from, endValue, t), duration);
@@ -92,13 +86,13 @@ namespace DG.Tweening
 
     public static class TweenSettingsExtensions
     {
-        public static T SetLoops<T>(this T tween, int loops, LoopType loopType) where T : Tween { tween.loops = loops; tween.loopType = loopType; return tween; }
-        public static T SetEase<T>(this T tween, Ease ease) where T : Tween { tween.ease = ease; return tween; }
-        public static T SetId<T>(this T tween, object id) where T : Tween { tween.id = id; return tween; }
+        public static Tween SetLoops(this Tween tween, int loops, LoopType loopType) { tween.loops = loops; tween.loopType = loopType; return tween; }
+        public static Tween SetEase(this Tween tween, Ease ease) { tween.ease = ease; return tween; }
+        public static Tween SetId(this Tween tween, object id) { tween.id = id; return tween; }
     }
 
     public static class TweenExtensions
     {
-        public static void Kill(this Tween tween, bool complete = false) { if (tween != null) tween.killed = true; }
+        public static void Kill(this Tween tween) { if (tween != null) tween.killed = true; }
     }
 }

@@ -25,7 +25,6 @@ public struct Vector3 {
     public Vector3 normalized => magnitude > 1e-5f ? this / magnitude : zero;
     internal float this[int axis] => axis == 0 ? x : axis == 1 ? y : z;
     public static Vector3 ClampMagnitude(Vector3 v, float max) => v.magnitude > max ? v.normalized * max : v;
-    public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * t;
     public static Vector3 operator +(Vector3 a, Vector3 b) => new Vector3(a.x + b.x, a.y + b.y, a.z + b.z);
     public static Vector3 operator -(Vector3 a, Vector3 b) => new Vector3(a.x - b.x, a.y - b.y, a.z - b.z);
     public static Vector3 operator *(Vector3 a, float d) => new Vector3(a.x * d, a.y * d, a.z * d);
@@ -218,7 +217,7 @@ public class Coroutine {
 
 public class WaitForSeconds {
     internal readonly float seconds;
-    public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    public WaitForSeconds(float seconds) => this.seconds = seconds;
 }
 
 public class Camera : Component {
@@ -281,10 +280,7 @@ public class CapsuleCollider : Collider { public float radius = 0.5f; }
 
 public class Collision { public Collider collider { get; internal set; } }
 
-public struct RaycastHit {
-    public Collider collider;
-    public float distance;
-}
+public struct RaycastHit { public Collider collider; public float distance; }
 
 [System.Flags]
 public enum RigidbodyConstraints { FreezePositionZ = 8, FreezeRotationX = 16, FreezeRotationY = 32, FreezeRotationZ = 64 }
