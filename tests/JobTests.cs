@@ -17,6 +17,8 @@ public class JobTests
 
     public JobTests() { Program.Start(); _player = Program.Player; }
 
+    void StepUntilBounce() { for (int i = 0; i < 300 && _player._currentJumpPlace < 3; i++) Engine.Step(); }
+
     static string Run(string commands) => string.Join("\n", commands.Split('|').SelectMany(Program.Execute));
 
     [Fact]
@@ -70,7 +72,7 @@ public class JobTests
     public void BouncePlatformRelaunchesAtItsSpeed()
     {
         Run(ToPlatform2 + "|down 540 900|wait 1|up");
-        while (_player._currentJumpPlace < 3) Engine.Step();
+        StepUntilBounce();
         Assert.True(_player._isFlying);
         Assert.Equal(9, Hips.velocity.y, 0.2f);
         Run("wait 4");
@@ -141,7 +143,7 @@ public class JobTests
     {
         Engine.log.Clear();
         float last = Time.deltaTime;
-        for (int triggers = 0; triggers < 4; Engine.Step())
+        for (int triggers = 0; triggers < 10; Engine.Step())
         {
             var line = Engine.log.FirstOrDefault(l => l.StartsWith("NPC"));
             Engine.log.Clear();
@@ -193,7 +195,7 @@ public class JobTests
         new GameObject("4").transform.SetParent(Place(3).Find("JumpForce"));
         Run(ToPlatform2 + "|down 540 900|wait 1|up");
         Assert.Equal(8, Hips.velocity.magnitude, 0.2f);
-        while (_player._currentJumpPlace < 3) Engine.Step();
+        StepUntilBounce();
         Assert.Equal(4, Hips.velocity.x, 0.01f);
     }
 
