@@ -226,7 +226,7 @@ public class PlayerControllerScript : MonoBehaviour {
                     for (int i = 0; i < _puppetMaster.transform.GetComponentsInChildren<Rigidbody>().Length; i++)
                     {
                         // With a second JumpForce child, horizontal speed is zeroed as well, since
-                        // line 235 then sets x from that child.
+                        // the hips' velocity below then takes x from that child.
                         _puppetMaster.transform.GetComponentsInChildren<Rigidbody>()[i].velocity = new Vector3(_jumpPlaces.Find(_currentJumpPlace + 1 + "/JumpForce").childCount > 1 ? 0 : _puppetMaster.transform.GetComponentsInChildren<Rigidbody>()[i].velocity.x, 0, _puppetMaster.transform.GetComponentsInChildren<Rigidbody>()[i].velocity.z);
                     }
                     _audioSource.PlayOneShot(_clips[0]);
