@@ -59,7 +59,7 @@ public class GameManager : MonoBehaviour {
     {
         _tricks.Clear();
     }
-    public void ReduceCoints(int stock)
+    public void ReduceCoins(int stock)
     {
         _earnedCoins = stock;
     }

@@ -386,7 +386,7 @@ public class PlayerControllerScript : MonoBehaviour {
                 }
                 if (_jumpPlaces.Find(_currentJumpPlace + "/JumpForce") == null)
                 {
-                    GameManager.instance.ReduceCoints(_earnedCoinsStock);
+                    GameManager.instance.ReduceCoins(_earnedCoinsStock);
                 }
                 if(_jumpPlaces.Find(_currentJumpPlace + "/NewJumpForce")!=null)
                 {
