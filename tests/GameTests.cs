@@ -5,7 +5,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 // Each test builds a fresh level and plays it with the start's commands.
-public class JobTests
+public class GameTests
 {
     public const string ToPlatform1 = "down 540 900|wait 0.7|up|wait 3", ToPlatform2 = ToPlatform1 + "|down 540 900|wait 0.8|up|wait 3",
         ToPlatform4 = ToPlatform2 + "|down 540 900|wait 1|up|wait 4", ToLevelEnd = ToPlatform4 + "|down 540 900|wait 0.7|up|wait 4";
@@ -15,7 +15,7 @@ public class JobTests
     GameObject Landing(int index) => Place(index).Find("Landing").gameObject;
     Rigidbody Hips => _player._hips;
 
-    public JobTests() { Program.Start(); _player = Program.Player; }
+    public GameTests() { Program.Start(); _player = Program.Player; }
 
     void StepUntilBounce() { for (int i = 0; i < 300 && _player._currentJumpPlace < 3; i++) Engine.Step(); }
 
@@ -155,7 +155,7 @@ public class JobTests
         }
     }
 
-    // The rules and error paths that the jobs rest on.
+    // The rules and error paths that the game rests on.
 
     [Fact]
     public void AReleaseWithNoPressSeenOnTheGroundIsIgnored()
